@@ -21,7 +21,7 @@ public class SqlServerStandIn
     static readonly byte[] IntType = { 0x26, 4 }, BigIntType = { 0x26, 8 }, FloatType = { 0x6D, 8 };
     static readonly byte[] TextType = { 0xE7, 0x40, 0x1F, 0x09, 0x04, 0xD0, 0x00, 0x34 };
     static readonly Regex Tokens = new Regex(@"'(?:[^']|'')*'|\[[^\]]*\]|""[^""]*""|--[^\n]*|/\*[\s\S]*?\*/|[@#]*\w+|\S");
-    static readonly HashSet<string> Starts = new HashSet<string> { "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "IF", "ELSE", "BEGIN", "END", "RETURN", "CREATE", "DROP" };
+    static readonly HashSet<string> Starts = new HashSet<string> { "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "IF", "ELSE", "BEGIN", "END", "RETURN", "CREATE" };
 
     public static void Main(string[] args)
     {
@@ -214,83 +214,72 @@ public class SqlServerStandIn
         }
     }
 
-    // Reads one TYPE_INFO and its value: the fixed-length nullable types, and character types.
+    // Reads one TYPE_INFO and its value: INTN, BITN and the character types.
     static object ReadValue(byte[] msg, ref int p, out byte[] typeInfo)
     {
-        int start = p;
-        byte type = msg[p++];
-        if (type == 0x26 || type == 0x68 || type == 0x6D || type == 0x6F)
+        byte type = msg[p];
+        if (type == 0x26 || type == 0x68)
         {
-            typeInfo = new byte[] { type, msg[p] };
-            int n = msg[p + 1];
-            p += 2 + n;
-            if (n == 0) return null;
-            if (type == 0x6D) return n == 4 ? BitConverter.ToSingle(msg, p - n) : BitConverter.ToDouble(msg, p - n);
-            if (type == 0x6F) return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(msg, p - 8)).AddMilliseconds(BitConverter.ToUInt32(msg, p - 4) * 10 / 3).ToString("yyyy-MM-dd HH:mm:ss.fff");
+            typeInfo = new byte[] { type, msg[p + 1] };
+            int n = msg[p + 2];
+            p += 3 + n;
             long x = 0;
             for (int i = n - 1; i >= 0; i--) x = x << 8 | msg[p - n + i];
-            return n == 2 ? (short)x : n == 4 ? (int)x : x;
+            return n == 0 ? null : (object)(n == 2 ? (short)x : n == 4 ? (int)x : x);
         }
-        bool isLong = type == 0x63 || type == 0x23;
-        if (!isLong && type != 0xE7 && type != 0xEF && type != 0xA7 && type != 0xAF) throw new Exception("Type 0x" + type.ToString("X2") + " is not supported by the stand-in.");
-        int max = isLong ? BitConverter.ToInt32(msg, p) : BitConverter.ToUInt16(msg, p);
-        p += (isLong ? 4 : 2) + 5;
-        typeInfo = new byte[p - start];
-        Array.Copy(msg, start, typeInfo, 0, typeInfo.Length);
-        Encoding encoding = type == 0xE7 || type == 0xEF || type == 0x63 ? Encoding.Unicode : Encoding.GetEncoding(1252);
-        MemoryStream data = new MemoryStream();
-        if (max == 0xFFFF)
+        if (type != 0xE7 && type != 0xEF && type != 0xA7 && type != 0xAF) throw new Exception("Type 0x" + type.ToString("X2") + " is not supported by the stand-in.");
+        typeInfo = new byte[8];
+        Array.Copy(msg, p, typeInfo, 0, 8);
+        p += 8;
+        if (BitConverter.ToUInt16(typeInfo, 1) == 0xFFFF)
         {
+            // nvarchar(max): a total length, then chunks until one of length 0.
             long total = BitConverter.ToInt64(msg, p);
             p += 8;
             if (total == -1) return null;
+            MemoryStream data = new MemoryStream();
             for (int n; (n = BitConverter.ToInt32(msg, p)) > 0; p += n)
             {
                 p += 4;
                 data.Write(msg, p, n);
             }
             p += 4;
-            return encoding.GetString(data.ToArray());
+            return EncodingOf(type).GetString(data.ToArray());
         }
-        int length = isLong ? BitConverter.ToInt32(msg, p) : BitConverter.ToUInt16(msg, p);
-        p += isLong ? 4 : 2;
-        if (length == -1 || (!isLong && length == 0xFFFF)) return null;
+        int length = BitConverter.ToUInt16(msg, p);
+        p += 2;
+        if (length == 0xFFFF) return null;
         p += length;
-        return encoding.GetString(msg, p - length, length);
+        return EncodingOf(type).GetString(msg, p - length, length);
+    }
+
+    static Encoding EncodingOf(byte type)
+    {
+        return type == 0xE7 || type == 0xEF ? Encoding.Unicode : Encoding.GetEncoding(1252);
     }
 
     void WriteValue(byte[] typeInfo, object value)
     {
-        if (typeInfo[0] == 0x26 || typeInfo[0] == 0x68 || typeInfo[0] == 0x6D || typeInfo[0] == 0x6F)
+        if (typeInfo[0] == 0x26 || typeInfo[0] == 0x68 || typeInfo[0] == 0x6D)
         {
             int n = value == null ? 0 : typeInfo[1];
             w.Write((byte)n);
-            if (n == 0) return;
-            if (typeInfo[0] == 0x6D && n == 4) w.Write(Convert.ToSingle(value));
-            else if (typeInfo[0] == 0x6D) w.Write(Convert.ToDouble(value));
-            else if (typeInfo[0] == 0x6F)
-            {
-                DateTime d = Convert.ToDateTime(value);
-                w.Write((d.Date - new DateTime(1900, 1, 1)).Days);
-                w.Write((uint)(d.TimeOfDay.TotalMilliseconds * 3 / 10));
-            }
-            else w.Write(BitConverter.GetBytes(Convert.ToInt64(value)), 0, n);
+            if (n > 0) w.Write(typeInfo[0] == 0x6D ? BitConverter.GetBytes(Convert.ToDouble(value)) : BitConverter.GetBytes(Convert.ToInt64(value)), 0, n);
             return;
         }
-        bool unicode = typeInfo[0] == 0xE7 || typeInfo[0] == 0xEF || typeInfo[0] == 0x63;
-        byte[] bytes = value == null ? null : (unicode ? Encoding.Unicode : Encoding.GetEncoding(1252)).GetBytes(Convert.ToString(value));
-        if (typeInfo[0] == 0x63 || typeInfo[0] == 0x23) w.Write(bytes == null ? -1 : bytes.Length);
-        else if (BitConverter.ToUInt16(typeInfo, 1) != 0xFFFF) w.Write((ushort)(bytes == null ? 0xFFFF : bytes.Length));
+        byte[] bytes = value == null ? null : EncodingOf(typeInfo[0]).GetBytes(Convert.ToString(value));
+        if (BitConverter.ToUInt16(typeInfo, 1) != 0xFFFF)
+        {
+            w.Write((ushort)(bytes == null ? 0xFFFF : bytes.Length));
+        }
         else
         {
             w.Write(bytes == null ? -1L : bytes.Length);
-            if (bytes == null) return;
-            w.Write(bytes.Length);
-            w.Write(bytes);
-            w.Write(0);
-            return;
+            if (bytes != null) w.Write(bytes.Length);
         }
-        if (bytes != null) w.Write(bytes);
+        if (bytes == null) return;
+        w.Write(bytes);
+        if (BitConverter.ToUInt16(typeInfo, 1) == 0xFFFF) w.Write(0);
     }
 
     void Token(byte token, Action<BinaryWriter> body)
