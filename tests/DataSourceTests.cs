@@ -11,6 +11,7 @@ public class DataSourceTests
     {
         Db.Seed("INSERT INTO 房屋信息(房屋ID,物业房屋编码) VALUES(@p0,@p1)", 901, "J9-b");
         Db.Seed("INSERT INTO 房屋信息(房屋ID,物业房屋编码) VALUES(@p0,@p1)", 902, "J9-a");
+        Db.Seed("INSERT INTO 房屋信息(房屋ID,物业房屋编码) VALUES(@p0,@p1)", 903, "J9-c");
         Db.Seed("CREATE PROCEDURE J9Houses @code NVARCHAR(50), @count INT OUTPUT AS\r\n"
             + "SELECT @count=COUNT(*) FROM 房屋信息 WHERE 物业房屋编码 LIKE @code\r\n"
             + "SELECT 物业房屋编码 FROM 房屋信息 WHERE 物业房屋编码 LIKE @code ORDER BY 物业房屋编码\r\n"
@@ -33,7 +34,7 @@ public class DataSourceTests
         ParameterList list = new ParameterList();
         list.addParameter(source.MakeInParam("@code", SqlDbType.NVarChar, 50, "J9-%"));
         list.addCondition("物业房屋编码 LIKE @code");
-        list.addCondition("房屋ID > 900");
+        list.addCondition("房屋ID < 903");
         list.addOrderBy("物业房屋编码");
         DataSet ds = new DataSet();
         Assert.Equal(100, DataSource_.Bind("SELECT 物业房屋编码 FROM 房屋信息", list, ds).Code);
@@ -45,16 +46,16 @@ public class DataSourceTests
     {
         System.Data.SqlClient.SqlParameter count;
         Assert.Equal(7, DataSource_.RunProc("J9Houses", ProcParameters(out count)).Code);
-        Assert.Equal(2, count.Value);
+        Assert.Equal(3, count.Value);
 
         DataTable dt = new DataTable();
         Assert.Equal(7, DataSource_.RunProc("J9Houses", ProcParameters(out count), dt).Code);
         Assert.Equal("J9-a", dt.Rows[0][0]);
-        Assert.Equal(2, dt.Rows.Count);
+        Assert.Equal(3, dt.Rows.Count);
 
         DataSet ds = new DataSet();
         Assert.Equal(7, DataSource_.RunProc("J9Houses", ProcParameters(out count), ds).Code);
-        Assert.Equal(2, ds.Tables[0].Rows.Count);
+        Assert.Equal(3, ds.Tables[0].Rows.Count);
     }
 
     [Fact]
