@@ -268,7 +268,8 @@ public class SqlServerStandIn
             return;
         }
         byte[] bytes = value == null ? null : EncodingOf(typeInfo[0]).GetBytes(Convert.ToString(value));
-        if (BitConverter.ToUInt16(typeInfo, 1) != 0xFFFF)
+        bool plp = BitConverter.ToUInt16(typeInfo, 1) == 0xFFFF;
+        if (!plp)
         {
             w.Write((ushort)(bytes == null ? 0xFFFF : bytes.Length));
         }
@@ -279,7 +280,7 @@ public class SqlServerStandIn
         }
         if (bytes == null) return;
         w.Write(bytes);
-        if (BitConverter.ToUInt16(typeInfo, 1) == 0xFFFF) w.Write(0);
+        if (plp) w.Write(0);
     }
 
     void Token(byte token, Action<BinaryWriter> body)

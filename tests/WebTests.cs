@@ -38,7 +38,7 @@ public class WebTests
     public void GetBAControlDataFiltersByStatus()
     {
         Assert.Equal(new[] { "1号楼控制器/2/0/2026-12-01 08:00:00", "1号楼控制器/1/0/2026-12-02 20:00:00" },
-            Points(new BAControl().GetBAControlData("号楼控制器", "", "", "0")).OrderBy(p => p.Substring(p.Length - 8)).ToArray());
+            Points(new BAControl().GetBAControlData("号楼控制器", "", "", "0")));
     }
 
     [Fact]

@@ -23,7 +23,7 @@ namespace COSystemLib.Business.Runtime
                     Hashtable loaded = new Hashtable();
                     DataTable names = new DataTable();
                     // A failed read is not kept, so the next call tries again.
-                    if (new Database_().ExecuteDataset("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE='BASE TABLE'", null, names).Code != 100)
+                    if (DataSource_.Query("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE='BASE TABLE'", null, names).Code != 100)
                     {
                         return loaded;
                     }
@@ -31,7 +31,7 @@ namespace COSystemLib.Business.Runtime
                     {
                         string name = row["TABLE_NAME"].ToString();
                         DataTable structure = new DataTable(name);
-                        new Database_().ExecuteDataset("SELECT * FROM [" + name.Replace("]", "]]") + "] WHERE 1=0", null, structure);
+                        DataSource_.Query("SELECT * FROM [" + name.Replace("]", "]]") + "] WHERE 1=0", null, structure);
                         loaded[name] = structure;
                     }
                     structures = loaded;
