@@ -14,7 +14,7 @@ public class CustomerSyncTests
     [Fact]
     public void SyncCustomerInsertsThenUpdatesTheOwnerOfTheRoom()
     {
-        Db.Seed("INSERT INTO 房屋信息(房屋ID,物业房屋编码) VALUES(@p0,@p1)", 101, "J1-1-101");
+        Db.SeedHouse(101, "J1-1-101");
         Assert.Equal(100, sync.SyncCustomer("J1-1-101", "J1-A", "张三", "男", "1980-01-01", "新业主").Code);
         Assert.Equal(100, sync.SyncCustomer("J1-1-101", "J1-B", "O'Neil", "女", "1981-02-03", "不保存").Code);
 
@@ -38,7 +38,7 @@ public class CustomerSyncTests
     [Fact]
     public void SyncRelationCustomerAddsAMemberUnderTheOwner()
     {
-        Db.Seed("INSERT INTO 房屋信息(房屋ID,物业房屋编码) VALUES(@p0,@p1)", 102, "J2-1-102");
+        Db.SeedHouse(102, "J2-1-102");
         sync.SyncCustomer("J2-1-102", "J2-A", "赵六", "男", "1970-01-01", "");
         Assert.Equal(100, sync.SyncRelationCustomer("J2-A", "子", "赵小六", "男", "2010-05-06").Code);
 
@@ -51,7 +51,7 @@ public class CustomerSyncTests
     [Fact]
     public void DelRelationCustomerKeepsTheOwnerRow()
     {
-        Db.Seed("INSERT INTO 房屋信息(房屋ID,物业房屋编码) VALUES(@p0,@p1)", 103, "J3-1-103");
+        Db.SeedHouse(103, "J3-1-103");
         sync.SyncCustomer("J3-1-103", "J3-A", "钱七", "女", "1975-01-01", "");
         sync.SyncRelationCustomer("J3-A", "女", "钱小七", "女", "2005-01-01");
         sync.SyncRelationCustomer("J3-A", "子", "钱小八", "男", "2007-01-01");

@@ -9,9 +9,9 @@ public class DataSourceTests
 {
     static DataSourceTests()
     {
-        Db.Seed("INSERT INTO 房屋信息(房屋ID,物业房屋编码) VALUES(@p0,@p1)", 901, "J9-b");
-        Db.Seed("INSERT INTO 房屋信息(房屋ID,物业房屋编码) VALUES(@p0,@p1)", 902, "J9-a");
-        Db.Seed("INSERT INTO 房屋信息(房屋ID,物业房屋编码) VALUES(@p0,@p1)", 903, "J9-c");
+        Db.SeedHouse(901, "J9-b");
+        Db.SeedHouse(902, "J9-a");
+        Db.SeedHouse(903, "J9-c");
         Db.Seed("CREATE PROCEDURE J9Houses @code NVARCHAR(50), @count INT OUTPUT AS\r\n"
             + "SELECT @count=COUNT(*) FROM 房屋信息 WHERE 物业房屋编码 LIKE @code\r\n"
             + "SELECT 物业房屋编码 FROM 房屋信息 WHERE 物业房屋编码 LIKE @code ORDER BY 物业房屋编码\r\n"

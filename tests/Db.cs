@@ -36,6 +36,11 @@ static class Db
         Assert.Equal(100, DataSource_.Execute(sql, Parameters(values)).Code);
     }
 
+    public static void SeedHouse(int houseID, string roomCode)
+    {
+        Seed("INSERT INTO 房屋信息(房屋ID,物业房屋编码) VALUES(@p0,@p1)", houseID, roomCode);
+    }
+
     public static DataTable Rows(string sql, params object[] values)
     {
         DataTable dt = new DataTable();

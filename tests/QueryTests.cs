@@ -21,7 +21,7 @@ public class QueryTests
     [Fact]
     public void QueryCardInfoListsTheOwnersCardsWithStatusText()
     {
-        Db.Seed("INSERT INTO 房屋信息(房屋ID,物业房屋编码) VALUES(@p0,@p1)", 104, "J4-1-104");
+        Db.SeedHouse(104, "J4-1-104");
         new CustomerSync().SyncCustomer("J4-1-104", "J4-A", "孙九", "男", "1960-01-01", "");
         object person = Db.Rows("SELECT 人员ID FROM 人员信息 WHERE 姓名=@p0", "孙九").Rows[0][0];
         Db.Seed("INSERT INTO 楼单元(单元ID,单元号,单元名称) VALUES(@p0,@p1,@p2)", 41, "3", "3单元");
