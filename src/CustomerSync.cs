@@ -47,7 +47,7 @@ namespace velrilio
                      +"   BEGIN \r\n"
                      +"     INSERT INTO 业主(业主名,物业业主编码,业主信息描述,房屋ID,业主录入时间) \r\n"
                      +"     VALUES('" + CustomerName + "','" + CustomerCode + "','" + Remark + "',@HouseID,getdate()) \r\n"
-                     +"     SELECT @NewCustomerID=MAX(业主ID) FROM 业主 \r\n"
+                     +"     SELECT @NewCustomerID=SCOPE_IDENTITY() \r\n"
                      +"     INSERT INTO 人员信息(姓名,性别,生日,是否为业主,与业主关系,业主ID,人员录入时间) \r\n"
                      +"     VALUES('" + CustomerName + "','" + gender + "','" + birthday + "',1,'业主',@NewCustomerID,getdate()) \r\n"
                      +"   END \r\n"

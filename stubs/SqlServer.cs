@@ -398,6 +398,7 @@ public class SqlServerStandIn
     SqliteCommand Command(string sql)
     {
         string sqlite = Regex.Replace(sql, @"\bgetdate\s*\(\s*\)", "datetime('now','localtime')", RegexOptions.IgnoreCase);
+        sqlite = Regex.Replace(sqlite, @"\bSCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
         sqlite = Regex.Replace(sqlite, @"\bINFORMATION_SCHEMA\.TABLES\b", "(SELECT name AS TABLE_NAME, 'BASE TABLE' AS TABLE_TYPE FROM sqlite_master WHERE type='table' AND name NOT LIKE 'sqlite%' AND name<>'__proc')", RegexOptions.IgnoreCase);
         if (Regex.IsMatch(sqlite, @"^CREATE\s+TABLE", RegexOptions.IgnoreCase))
         {
