@@ -9,10 +9,10 @@ public class DataSourceTests
 {
     static DataSourceTests()
     {
-        Db.SeedHouse(901, "J9-b");
-        Db.SeedHouse(902, "J9-a");
-        Db.SeedHouse(903, "J9-c");
-        Db.Seed("CREATE PROCEDURE J9Houses @code NVARCHAR(50), @count INT OUTPUT AS\r\n"
+        Db.SeedHouse(901, "DS-b");
+        Db.SeedHouse(902, "DS-a");
+        Db.SeedHouse(903, "DS-c");
+        Db.Seed("CREATE PROCEDURE HousesByCode @code NVARCHAR(50), @count INT OUTPUT AS\r\n"
             + "SELECT @count=COUNT(*) FROM 房屋信息 WHERE 物业房屋编码 LIKE @code\r\n"
             + "SELECT 物业房屋编码 FROM 房屋信息 WHERE 物业房屋编码 LIKE @code ORDER BY 物业房屋编码\r\n"
             + "RETURN 7");
@@ -23,7 +23,7 @@ public class DataSourceTests
     ParameterList ProcParameters(out System.Data.SqlClient.SqlParameter count)
     {
         ParameterList list = new ParameterList();
-        list.addParameter(source.MakeInParam("@code", SqlDbType.NVarChar, 50, "J9-%"));
+        list.addParameter(source.MakeInParam("@code", SqlDbType.NVarChar, 50, "DS-%"));
         list.addParameter(count = source.MakeOutParam("@count", SqlDbType.Int, 4));
         return list;
     }
@@ -32,29 +32,29 @@ public class DataSourceTests
     public void QueryAppendsConditionsAndOrderBys()
     {
         ParameterList list = new ParameterList();
-        list.addParameter(source.MakeInParam("@code", SqlDbType.NVarChar, 50, "J9-%"));
+        list.addParameter(source.MakeInParam("@code", SqlDbType.NVarChar, 50, "DS-%"));
         list.addCondition("物业房屋编码 LIKE @code");
         list.addCondition("房屋ID < 903");
         list.addOrderBy("物业房屋编码");
         DataSet ds = new DataSet();
         Assert.Equal(100, DataSource_.Bind("SELECT 物业房屋编码 FROM 房屋信息", list, ds).Code);
-        Assert.Equal(new object[] { "J9-a", "J9-b" }, ds.Tables[SystemConst.DefaultTableName].Rows.Cast<DataRow>().Select(row => row[0]).ToArray());
+        Assert.Equal(new object[] { "DS-a", "DS-b" }, ds.Tables[SystemConst.DefaultTableName].Rows.Cast<DataRow>().Select(row => row[0]).ToArray());
     }
 
     [Fact]
     public void RunProcReturnsTheCodeOutputsAndRows()
     {
         System.Data.SqlClient.SqlParameter count;
-        Assert.Equal(7, DataSource_.RunProc("J9Houses", ProcParameters(out count)).Code);
+        Assert.Equal(7, DataSource_.RunProc("HousesByCode", ProcParameters(out count)).Code);
         Assert.Equal(3, count.Value);
 
         DataTable dt = new DataTable();
-        Assert.Equal(7, DataSource_.RunProc("J9Houses", ProcParameters(out count), dt).Code);
-        Assert.Equal("J9-a", dt.Rows[0][0]);
+        Assert.Equal(7, DataSource_.RunProc("HousesByCode", ProcParameters(out count), dt).Code);
+        Assert.Equal("DS-a", dt.Rows[0][0]);
         Assert.Equal(3, dt.Rows.Count);
 
         DataSet ds = new DataSet();
-        Assert.Equal(7, DataSource_.RunProc("J9Houses", ProcParameters(out count), ds).Code);
+        Assert.Equal(7, DataSource_.RunProc("HousesByCode", ProcParameters(out count), ds).Code);
         Assert.Equal(3, ds.Tables[0].Rows.Count);
     }
 

@@ -50,7 +50,7 @@ public class WebTests
     [Fact]
     public void ServiceSendMessageReachesTheIndoorUnit()
     {
-        string message = "J7 " + Guid.NewGuid();
+        string message = "hello " + Guid.NewGuid();
         WebClient client = new WebClient { Encoding = Encoding.UTF8 };
         client.Headers["Content-Type"] = "text/xml; charset=utf-8";
         client.Headers["SOAPAction"] = "\"http://tempuri.org/SendMessage\"";
