@@ -12,13 +12,12 @@ namespace velrilio
         /// <summary>
         /// 物业系统房间号格式改为使用"_"隔开的形式
         /// </summary>
-        /// <param name="helpinput">物业系统房间号</param>
+        /// <param name="RoomCode">物业系统房间号</param>
         /// <returns>楼宇对讲系统的房间号</returns>
-        public static string TransformRoomCode(string helpinput)
+        public static string TransformRoomCode(string RoomCode)
         {
             // For example, "1-2-301" becomes "1_2_301". A null input throws.
-            string helpOut = helpinput.Replace("-", "_");
-            return helpOut;
+            return RoomCode.Replace("-", "_");
         }
 
         /// <summary>

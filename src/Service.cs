@@ -59,9 +59,9 @@ namespace velrilio
         }
 
         [WebMethod]
-        public string TransformRoomCode(string helpinput)
+        public string TransformRoomCode(string RoomCode)
         {
-            return PublicFuns.TransformRoomCode(helpinput);
+            return PublicFuns.TransformRoomCode(RoomCode);
         }
 
         // A DataTable needs a name to be serialized.
