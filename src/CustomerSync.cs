@@ -64,7 +64,7 @@ namespace velrilio
         {
             string strQuery = "";
             string strInsCustomers = "";
-            string strHouseID = "";
+            string strCustomerID = "";
             strQuery = "SELECT 业主ID FROM 业主 WHERE 物业业主编码='" + PublicFuns.SqlText(CustomerCode) + "' \r\n";
             DataTable dt = new DataTable();
             DataSource_.Query(strQuery, null, dt);
@@ -72,10 +72,9 @@ namespace velrilio
             {
                 for (int i = 0; i <= dt.Rows.Count - 1; i++)
                 {
-                    // Holds the owner ID from 业主ID, not a house ID.
-                    strHouseID = dt.Rows[i]["业主ID"].ToString();
+                    strCustomerID = dt.Rows[i]["业主ID"].ToString();
                     strInsCustomers += "INSERT INTO 人员信息(姓名,性别,生日,是否为业主,与业主关系,业主ID,人员录入时间) \r\n"
-                        +" VALUES('"+PublicFuns.SqlText(Name)+"','"+PublicFuns.SqlText(Gender)+"','"+PublicFuns.SqlText(Birthday)+"',0,'"+PublicFuns.SqlText(Relation)+"',"+strHouseID+",getdate()) \r\n";
+                        +" VALUES('"+PublicFuns.SqlText(Name)+"','"+PublicFuns.SqlText(Gender)+"','"+PublicFuns.SqlText(Birthday)+"',0,'"+PublicFuns.SqlText(Relation)+"',"+strCustomerID+",getdate()) \r\n";
                 }
             }
 
