@@ -153,9 +153,8 @@ namespace velrilio
         /// </summary>
         public ReturnCode ExecuteDataset(string commandText, ParameterList sqlParameters, string sTableName, DataSet ds)
         {
-            ReturnCode r = new ReturnCode();
             DataTable dt = new DataTable(sTableName);
-            r=ExecuteDataset(commandText, sqlParameters, dt);
+            ReturnCode r = ExecuteDataset(commandText, sqlParameters, dt);
             ds.Tables.Add(dt);
             return r;
         }
@@ -329,34 +328,31 @@ namespace velrilio
 
             if (sqlParameters != null && sqlParameters.ParametersCount > 0)
             {
-                if (sqlParameters != null)
+                for (int i = 0; i < sqlParameters.ParametersCount; i++)
                 {
-                    for (int i = 0; i < sqlParameters.ParametersCount; i++)
+                    SqlParameter p = (SqlParameter)sqlParameters.getParameter(i);
+                    if (p == null)
                     {
-                        SqlParameter p = (SqlParameter)sqlParameters.getParameter(i);
-                        if (p == null)
-                        {
-                            continue;
-                        }
-
-                        if ((p.Direction == ParameterDirection.InputOutput) && (p.Value == null))
-                        {
-                            p.Value = DBNull.Value;
-                        }
-
-                        cmd.Parameters.Add(p);
+                        continue;
                     }
 
-                    if (sqlParameters.ConditionsCount > 0)
+                    if ((p.Direction == ParameterDirection.InputOutput) && (p.Value == null))
                     {
-                        cmd.CommandText = cmd.CommandText + sqlParameters.ConditionText;
+                        p.Value = DBNull.Value;
                     }
 
-                    if (sqlParameters.OrderBysCount > 0)
-                    {
-                        cmd.CommandText = cmd.CommandText + sqlParameters.OrderBysText;
+                    cmd.Parameters.Add(p);
+                }
 
-                    }
+                if (sqlParameters.ConditionsCount > 0)
+                {
+                    cmd.CommandText = cmd.CommandText + sqlParameters.ConditionText;
+                }
+
+                if (sqlParameters.OrderBysCount > 0)
+                {
+                    cmd.CommandText = cmd.CommandText + sqlParameters.OrderBysText;
+
                 }
             }
 
