@@ -5,7 +5,7 @@ using COSystemLib.Base;
 namespace velrilio
 {
     /// <summary>
-    /// The start: web/Service.asmx. Each method creates its job's class and calls it.
+    /// The web service of web/Service.asmx. Each method creates the class that does the work and calls it.
     /// </summary>
     [WebService(Namespace = "http://tempuri.org/")]
     public class Service : WebService
